@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+using SoldaTo.Installer.Offline;
+using Xunit;
+
+namespace SoldaTo.Tests
+{
+    public class WizardTests
+    {
+        [Fact]
+        public void InstallIsEnabledOnlyWhileTheLicenseIsAccepted()
+        {
+            using (Main main = new Main(false))
+            {
+                Button install = (Button)main.Controls.Find("Install", true)[0];
+                CheckBox accept = (CheckBox)main.Controls.Find("LicenseAgreementCheckBox", true)[0];
+
+                Assert.False(install.Enabled);
+                accept.Checked = true;
+                Assert.True(install.Enabled);
+                accept.Checked = false;
+                Assert.False(install.Enabled);
+            }
+        }
+    }
+}
