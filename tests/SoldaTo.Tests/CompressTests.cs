@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -10,7 +11,7 @@ namespace SoldaTo.Tests
         static int RunCompress(params string[] args)
         {
             var process = new Process();
-            process.StartInfo.FileName = Path.Combine(Directory.GetCurrentDirectory(), "SoldaTo.Compress.exe");
+            process.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SoldaTo.Compress.exe");
             process.StartInfo.Arguments = string.Join(" ", args);
             process.StartInfo.UseShellExecute = false;
             process.Start();
