@@ -86,7 +86,7 @@ namespace ObriBex.BLL
                       string err = string.Format( "WindowsService, Start, Error on start service {0}, message: {1}, Source: {2}, StackTrace: {3}", 
                         this.ServiceName, lastEx.Message, lastEx.Source, lastEx.StackTrace );
                       Trace.TraceError( err );
-                      ObriBex.BLL.Log.LogException( lastEx );
+                      SoldaTo.Installer.Offline.BLL.Log.LogException( lastEx );
                     }
                 }
             }
