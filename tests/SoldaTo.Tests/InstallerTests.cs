@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -51,27 +50,7 @@ namespace SoldaTo.Tests
         public void DeclinedTerminate_EndsStep1Unsuccessfully_AndLeavesTheClientRunning()
         {
             Process client = WindowsHost.StartClient();
-            Thread answer = new Thread(() =>
-            {
-                while (true)
-                {
-                    try
-                    {
-                        foreach (Form form in Application.OpenForms)
-                        {
-                            if (form.Text == "Terminate RALTEZA Mapper Client Processes")
-                            {
-                                form.Invoke(new Action(() => form.DialogResult = DialogResult.Cancel));
-                                return;
-                            }
-                        }
-                    }
-                    catch (InvalidOperationException) { }
-                    Thread.Sleep(100);
-                }
-            });
-            answer.IsBackground = true;
-            answer.Start();
+            WindowsHost.Answer("Terminate RALTEZA Mapper Client Processes", DialogResult.Cancel);
 
             Installer.Offline.BLL.Installer.InstallStep1Reponse res = new Installer.Offline.BLL.Installer(false).InstallStep1();
 

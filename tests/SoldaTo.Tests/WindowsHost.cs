@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using SoldaTo.Installer.Offline;
 using Xunit;
@@ -68,6 +70,34 @@ namespace SoldaTo.Tests
             string client = Path.Combine(Root, "SoldaTo.Client.Windows.Desktop");
             File.Copy("/bin/sleep", client, true);
             return Process.Start(client, "600");
+        }
+
+        /// <summary>
+        /// Answers the next box with this title, from another thread, while the test waits in it.
+        /// </summary>
+        public static void Answer(string title, DialogResult result)
+        {
+            Thread answer = new Thread(() =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        foreach (Form form in Application.OpenForms)
+                        {
+                            if (form.Text == title && form.Visible)
+                            {
+                                form.Invoke(new Action(() => form.DialogResult = result));
+                                return;
+                            }
+                        }
+                    }
+                    catch (InvalidOperationException) { }
+                    Thread.Sleep(100);
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
         }
     }
 }

@@ -21,5 +21,24 @@ namespace SoldaTo.Tests
                 Assert.False(install.Enabled);
             }
         }
+
+        [Fact]
+        public void Cancel_AsksFirst_NoKeepsTheWizard_YesClosesIt()
+        {
+            string title = "SoldaTo " + new Installer.Offline.BLL.Installer(false).GetVersion();
+            using (Main main = new Main(false))
+            {
+                main.Show();
+                Button cancel = (Button)main.Controls.Find("Cancel", true)[0];
+
+                WindowsHost.Answer(title, DialogResult.No);
+                cancel.PerformClick();
+                Assert.True(main.Visible);
+
+                WindowsHost.Answer(title, DialogResult.Yes);
+                cancel.PerformClick();
+                Assert.True(main.IsDisposed);
+            }
+        }
     }
 }
