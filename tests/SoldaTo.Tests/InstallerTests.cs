@@ -60,6 +60,18 @@ namespace SoldaTo.Tests
         }
 
         [Fact]
+        public void Download_IsTrueOnlyForAFileThatArrived()
+        {
+            string work = Path.Combine(WindowsHost.Root, "download");
+            Directory.CreateDirectory(work);
+            File.WriteAllText(Path.Combine(work, "payload.zip"), "payload");
+            File.WriteAllText(Path.Combine(work, "missing-md5.txt"), "0");
+
+            Assert.True(new Installer.Offline.BLL.Downloader(new Uri(Path.Combine(work, "payload.zip")).AbsoluteUri, Path.Combine(work, "copy.zip")).Download());
+            Assert.False(new Installer.Offline.BLL.Downloader(new Uri(Path.Combine(work, "missing.zip")).AbsoluteUri, Path.Combine(work, "lost.zip")).Download());
+        }
+
+        [Fact]
         public void Zip_PutsAnArchiveOverAnEarlierCopy()
         {
             string work = Path.Combine(WindowsHost.Root, "zip");

@@ -156,7 +156,7 @@ namespace SoldaTo.Installer.Offline.BLL
                     OutstandingOperation.Stop();
 
                     Trace.TraceInformation("_download: {0} -> {1}, downloaded: {2}, cancelled: {3}, error: {4}", url, localFile, FileDownloaded, FileDownloadCancelled, FileDownloadError);
-                    return (new DownloadResponse(FileDownloaded, this.FileDownloadCancelled, this.FileDownloadError));
+                    return (new DownloadResponse(FileDownloaded && !this.FileDownloadCancelled && !this.FileDownloadError, this.FileDownloadCancelled, this.FileDownloadError));
                 }
             }
             catch (Exception exc)
