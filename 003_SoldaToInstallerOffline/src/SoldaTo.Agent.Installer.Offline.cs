@@ -65,6 +65,11 @@ namespace SoldaTo.Installer.Offline
                 catch (Exception ex)
                 {
                     BLL.Log.LogException(ex);
+                    Environment.ExitCode = 1;
+                    if (!silentInstall)
+                    {
+                        MessageBox.Show(string.Format("Exception message: {0}", ex.Message), "Unexpected error", MessageBoxButtons.OK);
+                    }
                 }
             }
             catch (Exception ex)

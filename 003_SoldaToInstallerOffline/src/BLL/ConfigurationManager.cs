@@ -19,16 +19,18 @@ namespace SoldaTo.Installer.Offline.BLL
             string path = string.Format("{0}\\Configuration\\SoldaTo.Agent.Configuration.exe", this.raltezaClientFolder);
             Trace.TraceInformation("StartConfiguration, path: {0}, args: {1}", path, args);
 
-            Process ConfigProcess = new Process();
-            ConfigProcess.StartInfo.FileName = path;
-            ConfigProcess.StartInfo.Arguments = args;
-            ConfigProcess.StartInfo.CreateNoWindow = true;
-            ConfigProcess.StartInfo.UseShellExecute = false;
+            using (Process ConfigProcess = new Process())
+            {
+                ConfigProcess.StartInfo.FileName = path;
+                ConfigProcess.StartInfo.Arguments = args;
+                ConfigProcess.StartInfo.CreateNoWindow = true;
+                ConfigProcess.StartInfo.UseShellExecute = false;
 
-            ConfigProcess.Start();
-            ConfigProcess.WaitForExit();
+                ConfigProcess.Start();
+                ConfigProcess.WaitForExit();
 
-            return ConfigProcess.ExitCode;
+                return ConfigProcess.ExitCode;
+            }
         }
 
         public struct ConfigureResponse

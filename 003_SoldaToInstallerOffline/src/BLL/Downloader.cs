@@ -63,10 +63,12 @@ namespace SoldaTo.Installer.Offline.BLL
             else
                 throw new Exception("DownloadAndReadMd5Checksum, Unsuported file: " + url);
 
-            WebClient client = new WebClient();
-            byte[] md5_original_bytes = client.DownloadData(md5_file);
-            string md5_original = System.Text.Encoding.UTF8.GetString(md5_original_bytes);
-            return md5_original;
+            using (WebClient client = new WebClient())
+            {
+                byte[] md5_original_bytes = client.DownloadData(md5_file);
+                string md5_original = System.Text.Encoding.UTF8.GetString(md5_original_bytes);
+                return md5_original;
+            }
         }
         
         private bool IsAlreadyDownloaded()
@@ -134,23 +136,25 @@ namespace SoldaTo.Installer.Offline.BLL
                     FileDownloadError = false;
                     progressPercentage = 0;
 
-                    WebClient client = new WebClient();
-                    client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(WebClient_DownloadProgressChanged);
-                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(WebClient_DownloadFileCompleted);
-
-                    OutstandingOperation.Start();
-
-                    client.DownloadFileAsync(new Uri(this.url), this.localFile);
-                    while (!FileDownloaded)
+                    using (WebClient client = new WebClient())
                     {
-                        if (OutstandingOperation.CancelRequest)
-                        {
-                            client.CancelAsync();
-                            OutstandingOperation.CancelRequestConfirmation();
-                        }
+                        client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(WebClient_DownloadProgressChanged);
+                        client.DownloadFileCompleted += new AsyncCompletedEventHandler(WebClient_DownloadFileCompleted);
 
-                        System.Windows.Forms.Application.DoEvents();
-                        Thread.Sleep(500);
+                        OutstandingOperation.Start();
+
+                        client.DownloadFileAsync(new Uri(this.url), this.localFile);
+                        while (!FileDownloaded)
+                        {
+                            if (OutstandingOperation.CancelRequest)
+                            {
+                                client.CancelAsync();
+                                OutstandingOperation.CancelRequestConfirmation();
+                            }
+
+                            System.Windows.Forms.Application.DoEvents();
+                            Thread.Sleep(500);
+                        }
                     }
 
                     OutstandingOperation.Stop();

@@ -129,28 +129,30 @@ namespace SoldaTo.Installer.Offline.BLL
             Trace.TraceInformation("SoldaToAgentUninstall, path: {0}, args: {1}", path, args);
             Trace.Flush();
 
-            Process UninstallProcess = new Process();
-            UninstallProcess.StartInfo.FileName = path;
-            UninstallProcess.StartInfo.Arguments = args;
-            UninstallProcess.StartInfo.CreateNoWindow = true;
-            UninstallProcess.StartInfo.UseShellExecute = false;
-            UninstallProcess.StartInfo.RedirectStandardOutput = true;
-            UninstallProcess.StartInfo.RedirectStandardInput = true;
-            UninstallProcess.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
-
-            UninstallProcess.Start();
-            UninstallProcess.BeginOutputReadLine();
-            this.processStreamWriter = UninstallProcess.StandardInput;
-
-            UninstallProcess.WaitForExit();
-            if (this.processStreamWriter != null)
+            using (Process UninstallProcess = new Process())
             {
-                this.processStreamWriter.Close();
+                UninstallProcess.StartInfo.FileName = path;
+                UninstallProcess.StartInfo.Arguments = args;
+                UninstallProcess.StartInfo.CreateNoWindow = true;
+                UninstallProcess.StartInfo.UseShellExecute = false;
+                UninstallProcess.StartInfo.RedirectStandardOutput = true;
+                UninstallProcess.StartInfo.RedirectStandardInput = true;
+                UninstallProcess.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
+
+                UninstallProcess.Start();
+                this.processStreamWriter = UninstallProcess.StandardInput;
+                UninstallProcess.BeginOutputReadLine();
+
+                UninstallProcess.WaitForExit();
+                if (this.processStreamWriter != null)
+                {
+                    this.processStreamWriter.Close();
+                }
+
+                Trace.TraceInformation("SoldaToUninstall, exitCode: {0}", UninstallProcess.ExitCode);
+
+                return UninstallProcess.ExitCode;
             }
-
-            Trace.TraceInformation("SoldaToUninstall, exitCode: {0}", UninstallProcess.ExitCode);
-
-            return UninstallProcess.ExitCode;
         }
 
         private void P_OutputDataReceived(object sender, DataReceivedEventArgs e)

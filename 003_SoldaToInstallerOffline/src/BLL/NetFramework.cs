@@ -53,8 +53,8 @@ namespace SoldaTo.Installer.Offline.BLL
         private void Download(string fileName)
         {
             string site = "https://download.microsoft.com/download/b/a/4/ba4a7e71-2906-4b2d-a0e1-80cf16844f5f/dotnetfx45_full_x86_x64.exe";
-            WebClient client = new WebClient();
-            client.DownloadFile(site, fileName);
+            using (WebClient client = new WebClient())
+                client.DownloadFile(site, fileName);
             Trace.TraceInformation("Download: {0}, downloaded: {1}", fileName, File.Exists(fileName));
         }
 
@@ -62,24 +62,26 @@ namespace SoldaTo.Installer.Offline.BLL
         {
             string parameters = string.Format(" /q /norestart");
 
-            System.Diagnostics.Process P = new Process();
-            P.StartInfo.FileName = fileName;
-            P.StartInfo.Arguments = parameters;
-
-            if (P.Start())
+            using (System.Diagnostics.Process P = new Process())
             {
-                do
+                P.StartInfo.FileName = fileName;
+                P.StartInfo.Arguments = parameters;
+
+                if (P.Start())
                 {
-                    if (!P.HasExited)
+                    do
                     {
-                        System.Windows.Forms.Application.DoEvents();
-                    }
-                } while (!P.WaitForExit(500));
+                        if (!P.HasExited)
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                        }
+                    } while (!P.WaitForExit(500));
+                }
+
+                Trace.TraceInformation("Install: {0}, ExitCode: {1}", fileName, P.ExitCode);
+
+                return P.ExitCode;
             }
-
-            Trace.TraceInformation("Install: {0}, ExitCode: {1}", fileName, P.ExitCode);
-
-            return P.ExitCode;
         }
 
         public InstallNetResponse InstallNet45Full(string tempFolder)
