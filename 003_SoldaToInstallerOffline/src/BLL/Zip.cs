@@ -39,19 +39,21 @@ namespace SoldaTo.Installer.Offline.BLL
             if (Directory.Exists(directory))
                 Directory.Delete(directory, true);
 
-            Process ZipProcess = new Process();
-            ZipProcess.StartInfo.FileName = this.pathSoldaToZipExe;
-            ZipProcess.StartInfo.Arguments = string.Format("\"{0}\" \"{1}\"", zipFile, directory);
-            ZipProcess.StartInfo.CreateNoWindow = true;
-            ZipProcess.StartInfo.UseShellExecute = false;
-
-            ZipProcess.Start();
-            ZipProcess.WaitForExit();
-
-            Trace.TraceInformation("Unzip: {0} -> {1}, exitCode: {2}", zipFile, directory, ZipProcess.ExitCode);
-            if (ZipProcess.ExitCode != 0)
+            using (Process ZipProcess = new Process())
             {
-                throw new Exception(string.Format("Unzip failed: {0}", zipFile));
+                ZipProcess.StartInfo.FileName = this.pathSoldaToZipExe;
+                ZipProcess.StartInfo.Arguments = string.Format("\"{0}\" \"{1}\"", zipFile, directory);
+                ZipProcess.StartInfo.CreateNoWindow = true;
+                ZipProcess.StartInfo.UseShellExecute = false;
+
+                ZipProcess.Start();
+                ZipProcess.WaitForExit();
+
+                Trace.TraceInformation("Unzip: {0} -> {1}, exitCode: {2}", zipFile, directory, ZipProcess.ExitCode);
+                if (ZipProcess.ExitCode != 0)
+                {
+                    throw new Exception(string.Format("Unzip failed: {0}", zipFile));
+                }
             }
         }
 
