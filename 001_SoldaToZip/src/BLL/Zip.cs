@@ -6,9 +6,7 @@ namespace SoldaTo.Zip.BLL
     {
         public void Unzip(string zipFile, string destinationDirectory)
         {
-            // Update mode opens the archive read-write, so a read-only archive file cannot be
-            // opened here.
-            using (var zipArchive = System.IO.Compression.ZipFile.Open(zipFile, ZipArchiveMode.Update))      
+            using (var zipArchive = System.IO.Compression.ZipFile.Open(zipFile, ZipArchiveMode.Read))      
                 zipArchive.ExtractToDirectory(destinationDirectory);
         }
     }
