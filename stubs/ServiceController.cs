@@ -9,7 +9,7 @@ using Microsoft.Win32;
 
 namespace ObriBex.BLL
 {
-    public class ServiceController
+    public class ServiceController : System.ComponentModel.Component
     {
         private string name;
 

@@ -28,18 +28,20 @@ namespace ObriBex.BLL
 
         public bool Check()
         {
-            ServiceController sc = new ServiceController(this.ServiceName);
             bool available = false;
-            try
+            using (ServiceController sc = new ServiceController(this.ServiceName))
             {
-              // Reading ServiceName queries the service manager and throws if no such service is
-              // installed, so an exception means "not installed"; the name comparison ignores
-              // case.
-              available = string.Compare( sc.ServiceName, this.ServiceName, true ) == 0;
-            }
-            catch ( Exception )
-            {
-              available = false;
+              try
+              {
+                // Reading ServiceName queries the service manager and throws if no such service is
+                // installed, so an exception means "not installed"; the name comparison ignores
+                // case.
+                available = string.Compare( sc.ServiceName, this.ServiceName, true ) == 0;
+              }
+              catch ( Exception )
+              {
+                available = false;
+              }
             }
             if ( available == false )
             {
@@ -54,7 +56,7 @@ namespace ObriBex.BLL
             bool started = false;
             if( Check() == true )
             {
-                ServiceController sc = new ServiceController(this.ServiceName);
+                using (ServiceController sc = new ServiceController(this.ServiceName))
                 // A start is tried only from Stopped; a service already running or in any other
                 // state returns false.
                 if (sc.Status == ServiceControllerStatus.Stopped)
@@ -101,7 +103,7 @@ namespace ObriBex.BLL
         {
           if( Check() == true )
           {
-                ServiceController sc = new ServiceController(this.ServiceName);
+                using (ServiceController sc = new ServiceController(this.ServiceName))
                 // Stop waits at most one minute, and failures from Stop or the wait reach the
                 // caller.
                 if (sc.Status == ServiceControllerStatus.Running)
