@@ -33,8 +33,7 @@ namespace SoldaTo.Installer.Offline
                 myTextListener.TraceOutputOptions = TraceOptions.DateTime;
                 Trace.Listeners.Add(myTextListener);
 
-                string aux = String.Format("SoldaTo Agent Installer {0}", typeof(Program).Assembly.GetName().Version);
-                Trace.TraceInformation("{0}", aux);
+                Trace.TraceInformation("SoldaTo Agent Installer {0}", typeof(Program).Assembly.GetName().Version);
                 Trace.Flush();
 
                 try

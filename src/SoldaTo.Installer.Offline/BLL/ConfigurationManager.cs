@@ -51,7 +51,7 @@ namespace SoldaTo.Installer.Offline.BLL
             res.Success = false;
             res.RebootRequired = false;
 
-            ProgressBar.UpdateMessage(string.Format("Configuring RALTEZA software"));
+            ProgressBar.UpdateMessage("Configuring RALTEZA software");
 
             int exitCode = StartConfiguration("-configure -withoutRebootMessageBox");
             if (exitCode == 0)

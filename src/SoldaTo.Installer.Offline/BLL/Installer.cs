@@ -64,18 +64,14 @@ namespace SoldaTo.Installer.Offline.BLL
         {
             Assembly a = this.GetType().Assembly;
             Version v = a.GetName().Version;
-            string str = v.ToString(3);
-
-            return str;
+            return v.ToString(3);
         }
 
         public string GetVersionDetails()
         {
             Assembly a = this.GetType().Assembly;
             Version v = a.GetName().Version;
-            string str = v.ToString(4);
-
-            return str;
+            return v.ToString(4);
         }
 
         private void RemoveRaltezaDirectory(string p, bool uninstall)
@@ -114,7 +110,7 @@ namespace SoldaTo.Installer.Offline.BLL
         {
             try
             {
-                this.RemoveRaltezaDirectory(string.Format("{0}", this.raltezaClientFolder), uninstall);
+                this.RemoveRaltezaDirectory(this.raltezaClientFolder, uninstall);
             }
             catch (Exception exc)
             {
@@ -250,7 +246,6 @@ namespace SoldaTo.Installer.Offline.BLL
         {
             Assembly a = this.GetType().Assembly;
 
-            Version v = a.GetName().Version;
             string codeBase = a.CodeBase;
             Uri uri = new Uri(codeBase);
 
@@ -273,18 +268,16 @@ namespace SoldaTo.Installer.Offline.BLL
         private void CreateDirectoryStructure()
         {
             this.CreateDirectory(string.Format("{0}\\Dalradex", this.pathProgramFilesx86));
-            this.CreateDirectory(string.Format("{0}", this.raltezaClientFolder));
+            this.CreateDirectory(this.raltezaClientFolder);
             this.CreateDirectory(this.programDataFolder);
 
-            string PathRaltezaLocalData = this.programDataFolder;
+            this.CreateDirectory(this.programDataFolder + @"\Configuration");
+            this.CreateDirectory(this.programDataFolder + @"\Uninstall");
             
-            this.CreateDirectory(PathRaltezaLocalData + @"\Configuration");
-            this.CreateDirectory(PathRaltezaLocalData + @"\Uninstall");
-            
-            this.pathLocalDataInstaller = PathRaltezaLocalData + @"\Installer";
+            this.pathLocalDataInstaller = this.programDataFolder + @"\Installer";
             this.CreateDirectory(pathLocalDataInstaller);
             
-            this.CreateDirectory(PathRaltezaLocalData + @"\Temp");
+            this.CreateDirectory(this.programDataFolder + @"\Temp");
         }
 
         private void DownloadAndUnzip(string url, string tempZipFile, string destinationDirectory)
@@ -327,16 +320,12 @@ namespace SoldaTo.Installer.Offline.BLL
         {
             string version = this.GetVersion().Replace(".", "-");
 
-            string temp = string.Format("{0}\\Dalradex\\SoldaTo-Agent-Windows\\Temp\\SoldaTo-Agent-Windows-{1}", this.pathProgramFilesx86, version);
-
-            return temp;
+            return string.Format("{0}\\Dalradex\\SoldaTo-Agent-Windows\\Temp\\SoldaTo-Agent-Windows-{1}", this.pathProgramFilesx86, version);
         }
 
         private string GetRaltezaClientFolder()
         {
-            string raltezaClientFolder = string.Format("{0}\\Dalradex\\SoldaTo-Agent-Windows", this.pathProgramFilesx86);
-
-            return raltezaClientFolder;
+            return string.Format("{0}\\Dalradex\\SoldaTo-Agent-Windows", this.pathProgramFilesx86);
         }
 
         private void CopyZip()

@@ -60,7 +60,7 @@ namespace SoldaTo.Installer.Offline.BLL
 
         private int Install(string fileName)
         {
-            string parameters = string.Format(" /q /norestart");
+            string parameters = " /q /norestart";
 
             using (System.Diagnostics.Process P = new Process())
             {
