@@ -133,7 +133,7 @@ namespace SoldaTo.Installer.Offline.BLL
                 UninstallProcess.StartInfo.UseShellExecute = false;
                 UninstallProcess.StartInfo.RedirectStandardOutput = true;
                 UninstallProcess.StartInfo.RedirectStandardInput = true;
-                UninstallProcess.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
+                UninstallProcess.OutputDataReceived += new DataReceivedEventHandler(UninstallProcess_OutputDataReceived);
 
                 UninstallProcess.Start();
                 this.processStreamWriter = UninstallProcess.StandardInput;
@@ -151,7 +151,7 @@ namespace SoldaTo.Installer.Offline.BLL
             }
         }
 
-        private void P_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void UninstallProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data) && (e.Data == "kill"))
             {

@@ -15,7 +15,7 @@ namespace SoldaTo.Installer.Offline.BLL
             public int ExitCode;
         }
 
-        private bool InstalledAspNet45Full()
+        private bool InstalledNet45Full()
         {
             try
             {
@@ -38,7 +38,7 @@ namespace SoldaTo.Installer.Offline.BLL
                 }
 
                 res = (release >= 378389);
-                Trace.TraceInformation("InstalledAspNet45Full, detected version: {0}, detected release:  {1}, .NET Framework 4.5 Full: {2}", version, release, res);
+                Trace.TraceInformation("InstalledNet45Full, detected version: {0}, detected release:  {1}, .NET Framework 4.5 Full: {2}", version, release, res);
 
                 return res;
             }
@@ -89,7 +89,7 @@ namespace SoldaTo.Installer.Offline.BLL
             InstallNetResponse res = new InstallNetResponse();
             res.ExitCode = -1;
 
-            if (!this.InstalledAspNet45Full())
+            if (!this.InstalledNet45Full())
             {
                 string fileName = string.Format("{0}\\dotnetfx45_full_x86_x64.exe", tempFolder);
 
